@@ -1,0 +1,90 @@
+using TMPro;
+using UnityEngine;
+
+using UnityEngine.UI;
+
+public class Anulacion : MonoBehaviour
+{
+    
+    [Header("Eventos")]
+    [Space]
+    public GameEventStringSO Modal;
+
+
+    private string motivo = "";
+    private string warning="";
+
+    public UnityEngine.Events.UnityEvent ModalAdmin;
+    [SerializeField]
+    private TMP_Text NDocumento;
+    [SerializeField]
+    private TMP_Text Cliente;
+    
+    [SerializeField]
+    private TMP_Text NombreCajero;
+
+    [SerializeField]
+    private Campo MotivoAnulacion_field;
+
+    private void OnEnable() {
+        motivo="";
+        MotivoAnulacion_field.LimpiarInput();
+        
+    }
+
+    public void PopularAnulacion()
+    {  
+        if (DataManager.Instance.CajaActual!=null && DataManager.Instance.Credenciales!=null && DataManager.Instance.documentoConsultado!=null)
+        {
+            int cajero = DataManager.Instance.Credenciales.id;
+            NombreCajero.text = DataManager.Instance.Credenciales.nombre;
+            Cliente.text = DataManager.Instance.documentoConsultado.NombreReceptor;
+            NDocumento.text = DataManager.Instance.documentoConsultado.NumeroDocumento.ToString();
+
+        }else{
+            Modal.Raise("Debe contar con credenciales para solicitar anulacion.");
+        }
+        
+    }
+
+    public void AnularPago()
+    {
+        ApiController.Instance.AnularPago(DataManager.Instance.documentoConsultado.NumeroDocumento,motivo);
+    }
+
+    public void SolicitarAnulacion()
+    {
+        if (ValidarAnulacion())
+        {
+                this.ModalAdmin.Invoke();
+        }else{
+                warning = warning.TrimEnd(',') + ".";
+
+                Modal.Raise(warning);
+        }
+
+
+    }
+
+    public bool ValidarAnulacion()
+    {
+        bool Validado = true;
+         warning = "Revisar los siguientes valores : ";
+
+            string motivoInput = MotivoAnulacion_field.GetValue();
+            if (motivoInput != "")
+            {
+                motivo = motivoInput;
+                DataManager.Instance.documentoConsultado.Comentarios += motivo; 
+            }
+            else
+            {
+                Validado = false;
+                warning += " Debe ingresar el motivo de la Anulacion";
+            }
+
+
+        return Validado;
+    }
+
+}
