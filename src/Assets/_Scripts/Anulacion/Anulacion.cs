@@ -71,7 +71,7 @@ public class Anulacion : MonoBehaviour
         bool Validado = true;
          warning = "Revisar los siguientes valores : ";
 
-            string motivoInput = MotivoAnulacion_field.GetValue();
+            string motivoInput = MotivoAnulacion_field.GetInput();
             if (motivoInput != "")
             {
                 motivo = motivoInput;
