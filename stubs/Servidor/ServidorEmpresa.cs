@@ -150,6 +150,7 @@ public class ServidorEmpresa
             vm["Id"] = Siguiente(documentos, "Id");
             vm["NumeroDocumento"] = Siguiente(new JArray(documentos.Where(d => (int)d["IdTipoDocumento"] == (int)vm["IdTipoDocumento"])), "NumeroDocumento");
             vm["FechaEmision"] = DateTime.Now;
+            vm["IdTipoPago"] = 0;
             documentos.Add(vm);
             return vm;
         }

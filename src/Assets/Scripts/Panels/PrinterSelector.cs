@@ -223,6 +223,14 @@ public class PrinterSelector : MonoBehaviour
         }
     }
 
+    public void ImprimirFlejeProducto()
+    {
+        if (ProductoSeleccionado != null)
+        {
+            ImprimCodigo(ProductoSeleccionado.DescripcionProducto, ProductoSeleccionado.CodigoInterno);
+        }
+    }
+
     /// <summary>
     /// Función genérica para imprimir un título y un código de barras a través del print spooler
     /// </summary>
@@ -398,6 +406,8 @@ public class PrinterSelector : MonoBehaviour
         {
             selectedPrinter = printerNames[0];
         }
+
+        LoadLastSelectedPrinter();
 
         // Suscribir al evento onValueChanged del Dropdown
         printerDropdown.onValueChanged.AddListener(OnPrinterSelected);
@@ -2107,10 +2117,12 @@ private string FormatearComentarioConLineas(string comentario)
 
     public void GenerarResumenPorCategoriaHTML()
     {
+        GenerarHTMLResumenPorCategoriaYAbrir(DataManager.Instance.itemsVendidos);
     }
 
     public void GenerarResumenPorCategoriaExcel()
     {
+        GenerarExcelResumenPorCategoria(DataManager.Instance.itemsVendidos);
     }
     
     // Agrupar productos/servicios por categoría, mostrando cantidad y valor total por categoría

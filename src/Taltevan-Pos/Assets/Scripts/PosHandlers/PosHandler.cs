@@ -1042,6 +1042,7 @@ public class PosHandler : MonoBehaviour
     public bool ValidarDocumento()
     {
         bool esValido = true;
+        warning = "";
         string comentarios = ComentarioLista.text;
         CarroActual.IdSucursal = DataManager.Instance.sucursalActual.id;
         CarroActual.Comentario = comentarios;
