@@ -15,7 +15,7 @@ public static class Programa
         {
             new ServidorEmpresa(ajustes.servidor, Path.Combine(carpeta, "datos.json")).Iniciar();
         }
-        catch (HttpListenerException)
+        catch (Exception ex) when (ex is HttpListenerException || ex is System.Net.Sockets.SocketException)
         {
             Console.Error.WriteLine("Usando el servidor que ya responde en " + ajustes.servidor);
         }
