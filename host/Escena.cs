@@ -127,7 +127,7 @@ public class Escena
         var campos = new List<FieldInfo>();
         for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
             campos.InsertRange(0, t.GetFields(Campos | BindingFlags.DeclaredOnly).Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField))));
-        foreach (var f in campos)
+        foreach (var f in campos.OrderBy(f => f.FieldType.IsArray))
         {
             Type tipo = f.FieldType;
             object valor = null;

@@ -17,11 +17,12 @@ public sealed class Anfitrion : IDisposable
     private readonly ServidorEmpresa servidor;
     public readonly string Url;
     public readonly Escena Escena;
-    public readonly string Datos = Path.Combine(Path.GetTempPath(), "taltevan-" + Guid.NewGuid().ToString("N"));
+    public readonly string Datos;
     public readonly List<string> Registro = new List<string>();
 
-    public Anfitrion(int sucursal = 18)
+    public Anfitrion(int sucursal = 18, string datos = null)
     {
+        Datos = datos ?? Path.Combine(Path.GetTempPath(), "taltevan-" + Guid.NewGuid().ToString("N"));
         var libre = new TcpListener(IPAddress.Loopback, 0);
         libre.Start();
         Url = $"http://127.0.0.1:{((IPEndPoint)libre.LocalEndpoint).Port}/";
@@ -30,6 +31,7 @@ public sealed class Anfitrion : IDisposable
         servidor.Iniciar();
         Application.persistentDataPath = Datos;
         Application.logMessageReceived += Registrar;
+        Console.SetOut(salida);
         Escena = new Escena(new Ajustes { servidor = Url, usuario = 7, sucursal = sucursal, caja = 1 }, salida);
     }
 
