@@ -255,16 +255,15 @@ namespace UnityEngine
 
     public static class Debug
     {
-        private static void Escribir(string mensaje, LogType tipo)
+        private static void Escribir(string mensaje, string pila, LogType tipo)
         {
             Console.Error.WriteLine($"[{tipo}] {mensaje}");
-            string pila = Environment.StackTrace;
             Application.Notificar(mensaje, pila, tipo);
         }
-        public static void Log(object mensaje) => Escribir(mensaje?.ToString(), LogType.Log);
-        public static void LogWarning(object mensaje) => Escribir(mensaje?.ToString(), LogType.Warning);
-        public static void LogError(object mensaje) => Escribir(mensaje?.ToString(), LogType.Error);
-        public static void LogException(Exception ex) => Escribir(ex.ToString(), LogType.Exception);
+        public static void Log(object mensaje) => Escribir(mensaje?.ToString(), "", LogType.Log);
+        public static void LogWarning(object mensaje) => Escribir(mensaje?.ToString(), "", LogType.Warning);
+        public static void LogError(object mensaje) => Escribir(mensaje?.ToString(), Environment.StackTrace, LogType.Error);
+        public static void LogException(Exception ex) => Escribir(ex.GetType().FullName + ": " + ex.Message, ex.StackTrace, LogType.Exception);
     }
 
     public static class Application
