@@ -32,18 +32,19 @@ public class ImpresoraTests
     [Fact]
     public void ImpresoraElegidaSeRecuerdaAlReabrirYTrasReiniciar()
     {
-        string datos;
+        string datos, otra;
         using (var h = new Anfitrion())
         {
             datos = h.Datos;
             string opciones = h.Ejecutar("PrinterSelector.printerDropdown.options");
             Assert.Contains("{\"text\":\"PDF\"}", opciones);
-            int etiquetas = opciones.Split('}').ToList().FindIndex(o => o.Contains("Etiquetas"));
-            h.Ejecutar($"PrinterSelector.printerDropdown.value = {etiquetas}");
-            Assert.Equal("Etiquetas\nEtiquetas", h.Ejecutar("PrinterSelector.gameObject.SetActive false", "PrinterSelector.gameObject.SetActive true", "PrinterSelector.printerDropdown", "PrinterSelector.GetSelectedPrinter"));
+            // La impresora que no es la primera, que el panel elige por omisión.
+            otra = h.Ejecutar("PrinterSelector.GetSelectedPrinter") == "PDF" ? "Etiquetas" : "PDF";
+            h.Ejecutar($"PrinterSelector.printerDropdown.value = {opciones.Split('}').ToList().FindIndex(o => o.Contains($"\"{otra}\""))}");
+            Assert.Equal(otra + "\n" + otra, h.Ejecutar("PrinterSelector.gameObject.SetActive false", "PrinterSelector.gameObject.SetActive true", "PrinterSelector.printerDropdown", "PrinterSelector.GetSelectedPrinter"));
         }
         using (var h = new Anfitrion(datos: datos))
-            Assert.Equal("Etiquetas", h.Ejecutar("PrinterSelector.GetSelectedPrinter"));
+            Assert.Equal(otra, h.Ejecutar("PrinterSelector.GetSelectedPrinter"));
     }
 
     [Fact]
