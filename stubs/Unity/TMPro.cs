@@ -13,8 +13,6 @@ namespace TMPro
         public Color color = Color.white;
     }
 
-    public class TextMeshProUGUI : TMP_Text { }
-
     public class TMP_InputField : Selectable
     {
         public static TMP_InputField Enfocado { get; private set; }

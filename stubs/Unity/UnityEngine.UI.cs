@@ -50,7 +50,6 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable
     {
-        public bool isOn;
     }
 
     public class Image : Behaviour

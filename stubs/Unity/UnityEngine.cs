@@ -14,14 +14,13 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public class SpaceAttribute : Attribute { public SpaceAttribute() { } }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum KeyCode { None, Tab, Return, PageUp, PageDown }
+    public enum KeyCode { None, Tab, PageUp, PageDown }
 
     public struct Color
     {
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1, 1, 1);
-        public static Color black => new Color(0, 0, 0);
         public override string ToString() => $"RGBA({r:0.###}, {g:0.###}, {b:0.###}, {a:0.###})";
     }
 
@@ -238,7 +237,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
     }
 
     public abstract class CustomYieldInstruction
