@@ -44,8 +44,9 @@ public class OTTests
     {
         using var h = new Anfitrion();
         h.Ejecutar(OTNueva);
-        h.Ejecutar("ServicioOperadorHandler.AsignarOperador 201 9", "OTHandler.GuardarOT");
-        Assert.Equal("1004\n\nactivo\nKXLT45\nAna Pérez González", h.Ejecutar("OTHandler.NumeroText", "OTHandler.TituloText", "OTHandler.BotonImprimirOT", "VehiculoHandler.Patente", "ClienteOTHandler.NombreCliente"));
+        // Un cliente nuevo queda registrado con los datos de la OT.
+        h.Ejecutar("ClienteOTHandler.RutCliente.text = 11.111.111-1", "ClienteOTHandler.ComunaCliente.text = Maipú", "ClienteOTHandler.CiudadCliente.text = Santiago", "ServicioOperadorHandler.AsignarOperador 201 9", "OTHandler.GuardarOT");
+        Assert.Equal("1004\n\nactivo\nKXLT45\nAna Pérez González\nMaipú\nSantiago", h.Ejecutar("OTHandler.NumeroText", "OTHandler.TituloText", "OTHandler.BotonImprimirOT", "VehiculoHandler.Patente", "ClienteOTHandler.NombreCliente", "ClienteOTHandler.ComunaCliente", "ClienteOTHandler.CiudadCliente"));
         Assert.Equal("Cambio de aceite : Pedro Salas Vera", h.Ejecutar("ServicioOperadorHandler.OperadoresText"));
         Assert.Equal(45, DataManager.Instance.OTActual.TiempoEstimado);
         Assert.Equal((1, 1), (DataManager.Instance.ordenConsultada.VersionOrdenTrabajo, DataManager.Instance.ordenConsultada.Carro.Version));
@@ -117,6 +118,14 @@ public class OTTests
         Assert.Equal("12.000", h.Ejecutar("CarroOTHandler.ItemsTransformServicios.1.Valor"));
         h.Ejecutar("CarroOTHandler.ItemsTransformServicios.1.botonRemover.onClick.Invoke");
         Assert.Equal("\n\n40.700", "\n" + h.Ejecutar("ServicioOperadorHandler.OperadoresText", "CarroOTHandler.TotalText"));
+
+        // El servicio 101 tiene el mismo código que el producto 101: cada descuento se aplica y se quita solo en su tipo.
+        string Valores() => h.Ejecutar("CarroOTHandler.ItemsTransform.1.Valor", "CarroOTHandler.ItemsTransformServicios.1.Valor");
+        h.Ejecutar("CarroOTHandler.AgregarItemServicio 101", "DataManager.productoParaDescuento = {\"Id\":101}", "CarroOTHandler.AplicarDescuentoProducto 1",
+            "DataManager.servicioParaDescuento = {\"Id\":101}", "CarroOTHandler.AplicarDescuentoServicio 2");
+        Assert.Equal("32.130\n16.000", Valores());
+        Assert.Equal("35.700\n16.000", h.Ejecutar("CarroOTHandler.QuitarDescuentoProducto") + Valores());
+        Assert.Equal("32.130\n20.000", h.Ejecutar("CarroOTHandler.AplicarDescuentoProducto 1", "CarroOTHandler.QuitarDescuentoServicio") + Valores());
     }
 
     [Fact]

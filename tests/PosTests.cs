@@ -45,9 +45,11 @@ public class PosTests
     public void ExentoRestaLosDescuentosDelNeto()
     {
         using var h = new Anfitrion();
-        h.Ejecutar("PosHandler.AgregarItemProducto 101 1", "PosHandler.AgregarDescuentoExtraEnValor 1000");
-        Assert.Equal("34.700\n30.000\n1.000", h.Ejecutar("PosHandler.TotalText", "PosHandler.NetoText", "PosHandler.TotalDescuentosText"));
-        Assert.Equal("29.000\n5.700", h.Ejecutar("PosHandler.TipoAfecto.value = 1", "PosHandler.TotalText", "PosHandler.IVAText"));
+        h.Ejecutar("PosHandler.AgregarItemProducto 101 1", "DataManager.productoParaDescuento = {\"Id\":101}", "PosHandler.AplicarDescuentoProducto 1", "PosHandler.AgregarDescuentoExtraEnValor 1000");
+        // Afecto: neto + IVA = total, ya con el descuento extra.
+        Assert.Equal("31.130\n26.160\n4.970\n4.570", h.Ejecutar("PosHandler.TotalText", "PosHandler.NetoText", "PosHandler.IVAText", "PosHandler.TotalDescuentosText"));
+        // Exento: sin IVA, y el descuento del producto, ya en su valor, no se resta otra vez.
+        Assert.Equal("26.000\n26.000\n0", h.Ejecutar("PosHandler.TipoAfecto.value = 1", "PosHandler.TotalText", "PosHandler.NetoText", "PosHandler.IVAText"));
     }
 
     [Fact]
@@ -74,13 +76,17 @@ public class PosTests
     public void DescuentosActivosAdicionalYEnValorSeAplicanYQuitan()
     {
         using var h = new Anfitrion();
-        h.Ejecutar("PosHandler.AgregarItemProducto 101 1", "PosHandler.AgregarItemServicio 201",
+        // El servicio 101 tiene el mismo código que el producto 101: cada descuento se aplica y se quita solo en su tipo.
+        string Valores() => h.Ejecutar("PosHandler.ItemsTransform.1.Valor", "PosHandler.ItemsTransform.2.Valor");
+        h.Ejecutar("PosHandler.AgregarItemProducto 101 1", "PosHandler.AgregarItemServicio 101",
             "DataManager.productoParaDescuento = {\"Id\":101}", "PosHandler.AplicarDescuentoProducto 1",
-            "DataManager.servicioParaDescuento = {\"Id\":201}", "PosHandler.AplicarDescuentoServicio 2");
-        Assert.Equal("44.130\n6.570", h.Ejecutar("PosHandler.TotalText", "PosHandler.TotalDescuentosText"));
-        h.Ejecutar("PosHandler.QuitarDescuentoProducto", "PosHandler.QuitarDescuentoServicio", "PosHandler.AgregarDescuentoAdicional 10");
-        Assert.Equal("45.630\n5.070", h.Ejecutar("PosHandler.TotalText", "PosHandler.TotalDescuentosText"));
-        Assert.Equal("50.700\n0", h.Ejecutar("PosHandler.QuitarDescuentoAdicional", "PosHandler.TotalText", "PosHandler.TotalDescuentosText"));
+            "DataManager.servicioParaDescuento = {\"Id\":101}", "PosHandler.AplicarDescuentoServicio 2");
+        Assert.Equal("48.130\n7.570\n32.130\n16.000", h.Ejecutar("PosHandler.TotalText", "PosHandler.TotalDescuentosText") + "\n" + Valores());
+        Assert.Equal("35.700\n16.000", h.Ejecutar("PosHandler.QuitarDescuentoProducto") + Valores());
+        Assert.Equal("32.130\n20.000", h.Ejecutar("PosHandler.AplicarDescuentoProducto 1", "PosHandler.QuitarDescuentoServicio") + Valores());
+        h.Ejecutar("PosHandler.QuitarDescuentoProducto", "PosHandler.AgregarDescuentoAdicional 10");
+        Assert.Equal("50.130\n5.570", h.Ejecutar("PosHandler.TotalText", "PosHandler.TotalDescuentosText"));
+        Assert.Equal("55.700\n0", h.Ejecutar("PosHandler.QuitarDescuentoAdicional", "PosHandler.TotalText", "PosHandler.TotalDescuentosText"));
         Assert.Contains("El descuento no se encontró", h.Ejecutar("PosHandler.AplicarDescuentoProducto 99"));
     }
 

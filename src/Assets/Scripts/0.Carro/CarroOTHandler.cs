@@ -370,7 +370,7 @@ public class CarroOTHandler : MonoBehaviour
             throw new Exception("El descuento no se encontró.");
         }
 
-        var productosParaDescontar = ListaActual.Where(i => i.Codigo == productoConDescuento.Id).ToList();
+        var productosParaDescontar = ListaActual.Where(i => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1).ToList();
         if (productosParaDescontar.Count == 0)
         {
             throw new Exception("El producto no se encuentra en la lista actual.");
@@ -394,7 +394,7 @@ public class CarroOTHandler : MonoBehaviour
 
     public void QuitarDescuentoProducto()
     {
-        var productosParaDescontar = ListaActual.Where(i => i.Codigo == productoConDescuento.Id).ToList();
+        var productosParaDescontar = ListaActual.Where(i => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1).ToList();
         if (productosParaDescontar.Count == 0)
         {
             throw new Exception("El producto no se encuentra en la lista actual.");
@@ -416,7 +416,7 @@ public class CarroOTHandler : MonoBehaviour
 
     public void QuitarDescuentoServicio()
     {
-        var servicioParaDescontar = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id);
+        var servicioParaDescontar = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
         if (servicioParaDescontar == null)
         {
             throw new Exception("El servicio no se encuentra en la lista actual.");
@@ -444,7 +444,7 @@ public class CarroOTHandler : MonoBehaviour
             throw new Exception("El descuento no se encontró.");
         }
 
-        var servicioParaDescontar = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id);
+        var servicioParaDescontar = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
         if (servicioParaDescontar == null)
         {
             throw new Exception("El servicio no se encuentra en la lista actual.");

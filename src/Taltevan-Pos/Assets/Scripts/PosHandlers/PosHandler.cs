@@ -290,8 +290,8 @@ public class PosHandler : MonoBehaviour
         TOTAL = (TotalBruto - DESCUENTO_EXTRA);
         TOTAL_DESCUENTOS = DescuentosTotal + DESCUENTO_EXTRA;
 
-        decimal tempNeto = Math.Round(TotalBruto / 1.19m,0);
-        decimal tempIva = Math.Round((TotalBruto - tempNeto),0);
+        decimal tempNeto = Math.Round(TOTAL / 1.19m,0);
+        decimal tempIva = Math.Round((TOTAL - tempNeto),0);
 
         if (EsAfecto)
         {
@@ -301,9 +301,9 @@ public class PosHandler : MonoBehaviour
         }
         else
         {
-            NETO = tempNeto;
-            IVA = tempIva;
-            TOTAL = (NETO - TOTAL_DESCUENTOS);
+            NETO = Math.Round(TotalBruto / 1.19m,0) - DESCUENTO_EXTRA;
+            IVA = 0;
+            TOTAL = NETO;
         }
 
         TotalDescuentosText.text = TOTAL_DESCUENTOS.ToString("N0", CultureInfo.GetCultureInfo("es-ES"));
@@ -584,7 +584,7 @@ public class PosHandler : MonoBehaviour
             throw new Exception("El descuento no se encontró.");
         }
 
-        var itemsAModificar = ListaActual.Where(i => i.Codigo == productoConDescuento.Id).ToList();
+        var itemsAModificar = ListaActual.Where(i => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1).ToList();
         if (itemsAModificar.Count == 0)
         {
             throw new Exception("El producto no se encuentra en la lista actual.");
@@ -609,7 +609,7 @@ public class PosHandler : MonoBehaviour
 
     public void QuitarDescuentoProducto()
     {
-        var itemsAModificar = ListaActual.Where(i => i.Codigo == productoConDescuento.Id).ToList();
+        var itemsAModificar = ListaActual.Where(i => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1).ToList();
         if (itemsAModificar.Count == 0)
         {
             throw new Exception("El producto no se encuentra en la lista actual.");
@@ -632,7 +632,7 @@ public class PosHandler : MonoBehaviour
 
     public void QuitarDescuentoServicio()
     {
-        var servicioParaQuitarDescuento = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id);
+        var servicioParaQuitarDescuento = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
         if (servicioParaQuitarDescuento == null)
         {
             throw new Exception("El servicio no se encuentra en la lista actual.");
@@ -660,7 +660,7 @@ public class PosHandler : MonoBehaviour
             throw new Exception("El descuento no se encontró.");
         }
 
-        var servicioParaDescuento = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id);
+        var servicioParaDescuento = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
         if (servicioParaDescuento == null)
         {
             throw new Exception("El servicio no se encuentra en la lista actual.");

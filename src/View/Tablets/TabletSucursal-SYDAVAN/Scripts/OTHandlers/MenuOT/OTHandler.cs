@@ -485,7 +485,7 @@ public class OTHandler : MonoBehaviour
             OTActual.TelefonoCliente = ClienteActual.TelefonoCliente;
             OTActual.DireccionCliente = ClienteActual.DireccionCliente;
             OTActual.ComunaCliente = ClienteActual.ComunaCliente;
-            OTActual.CiudadCliente = ClienteActual.ComunaCliente;
+            OTActual.CiudadCliente = ClienteActual.CiudadCliente;
             OTActual.EmailCliente = ClienteActual.EmailCliente;
             OTActual.TelefonoSecundarioCliente = ClienteActual.TelefonoSecundarioCliente;
         }
