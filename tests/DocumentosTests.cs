@@ -14,7 +14,7 @@ public class DocumentosTests
         using var h = new Anfitrion();
         Assert.Equal(Cotizacion301 + "\n" + Cotizacion302, h.Ejecutar("CotizacionesHandler.SolicitarCotizaciones", "CotizacionesHandler.ColumnTransform"));
         Assert.NotEqual(h.Ejecutar("CotizacionesHandler.ColumnTransform.1.Background.color"), h.Ejecutar("CotizacionesHandler.ColumnTransform.2.Background.color"));
-        h.Ejecutar("CotizacionesHandler.elementosPorPagina = 1", "CotizacionesHandler.ListarVotizaciones");
+        h.Ejecutar("CotizacionesHandler.elementosPorPagina = 1", "CotizacionesHandler.ListarCotizaciones");
         Assert.Equal(Cotizacion301 + "\n1\n2", h.Ejecutar("CotizacionesHandler.ColumnTransform", "CotizacionesHandler.paginaActualText", "CotizacionesHandler.TotalPaginasText"));
         Assert.Equal(Cotizacion302, h.Ejecutar("CotizacionesHandler.SiguientePagina", "CotizacionesHandler.SiguientePagina", "CotizacionesHandler.ColumnTransform"));
         Assert.Equal(Cotizacion301, h.Ejecutar("CotizacionesHandler.PaginaAnterior", "CotizacionesHandler.PaginaAnterior", "CotizacionesHandler.ColumnTransform"));

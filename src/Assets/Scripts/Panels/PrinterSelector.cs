@@ -219,7 +219,7 @@ public class PrinterSelector : MonoBehaviour
         if (DataManager.Instance.documentoParaImpresion != null)
         {
             string titulo = ParsearIdTipoDocumento(DataManager.Instance.documentoParaImpresion.IdTipoDocumento);
-            ImprimCodigo(titulo, DataManager.Instance.documentoParaImpresion.NumeroDocumento.ToString());
+            ImprimirCodigo(titulo, DataManager.Instance.documentoParaImpresion.NumeroDocumento.ToString());
         }
     }
 
@@ -227,14 +227,14 @@ public class PrinterSelector : MonoBehaviour
     {
         if (ProductoSeleccionado != null)
         {
-            ImprimCodigo(ProductoSeleccionado.DescripcionProducto, ProductoSeleccionado.CodigoInterno);
+            ImprimirCodigo(ProductoSeleccionado.DescripcionProducto, ProductoSeleccionado.CodigoInterno);
         }
     }
 
     /// <summary>
     /// Función genérica para imprimir un título y un código de barras a través del print spooler
     /// </summary>
-  public void ImprimCodigo(string titulo, string codigoFleje)
+  public void ImprimirCodigo(string titulo, string codigoFleje)
     {
         // 1) Verificar que tenemos impresora seleccionada
         if (string.IsNullOrEmpty(selectedPrinter))

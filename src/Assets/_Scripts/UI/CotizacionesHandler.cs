@@ -100,10 +100,10 @@ public class CotizacionesHandler : MonoBehaviour
     public void ActualizarListaCotizaciones()
     {
         documentosActuales = DataManager.Instance.documentos;
-        ListarVotizaciones();
+        ListarCotizaciones();
     }
     
-    public void ListarVotizaciones()
+    public void ListarCotizaciones()
     {
         LimpiarLista();
         
@@ -275,7 +275,7 @@ public class CotizacionesHandler : MonoBehaviour
         documentosActuales = resultado;
         
         // Refrescar la UI
-        ListarVotizaciones();
+        ListarCotizaciones();
     }
     
     // Método para limpiar filtros de UI
@@ -290,7 +290,7 @@ public class CotizacionesHandler : MonoBehaviour
         documentosActuales = DataManager.Instance.documentos;
         
         // Refrescar la UI
-        ListarVotizaciones();
+        ListarCotizaciones();
     }
 
 }

@@ -528,9 +528,9 @@ public class PosHandler : MonoBehaviour
         }
     }
 
-    public void AgregarDescuentoExtraEnValor(decimal _decsuentoValor)
+    public void AgregarDescuentoExtraEnValor(decimal _descuentoValor)
     {
-        DESCUENTO_EXTRA = _decsuentoValor;
+        DESCUENTO_EXTRA = _descuentoValor;
         CalcularTotalesCarro();
     }
  
