@@ -376,7 +376,7 @@ public class CarroOTHandler : MonoBehaviour
             throw new Exception("El producto no se encuentra en la lista actual.");
         }
 
-        decimal porcentajeDescuento = (decimal)descuento.PorcentajeDescuento;
+        decimal porcentajeDescuento = descuento.PorcentajeDescuento;
 
         foreach (var item in productosParaDescontar)
         {
@@ -450,7 +450,7 @@ public class CarroOTHandler : MonoBehaviour
             throw new Exception("El servicio no se encuentra en la lista actual.");
         }
 
-        decimal porcentajeDescuento = (decimal)descuento.ProcentajeDescuento;
+        decimal porcentajeDescuento = descuento.ProcentajeDescuento;
 
         servicioParaDescontar.DescuentoUnitario = servicioParaDescontar.PrecioUnitario * porcentajeDescuento / 100;
         servicioParaDescontar.DescuentoTotal = servicioParaDescontar.DescuentoUnitario * servicioParaDescontar.Cantidad;

@@ -590,7 +590,7 @@ public class PosHandler : MonoBehaviour
             throw new Exception("El producto no se encuentra en la lista actual.");
         }
 
-        decimal porcentaje = (decimal)descuentoProducto.PorcentajeDescuento;
+        decimal porcentaje = descuentoProducto.PorcentajeDescuento;
 
         foreach (var item in itemsAModificar)
         {
@@ -666,11 +666,11 @@ public class PosHandler : MonoBehaviour
             throw new Exception("El servicio no se encuentra en la lista actual.");
         }
 
-        decimal porcentaje = (decimal)descuentoServicio.ProcentajeDescuento;
+        decimal porcentaje = descuentoServicio.ProcentajeDescuento;
 
         servicioParaDescuento.DescuentoUnitario = (servicioParaDescuento.PrecioUnitario * porcentaje) / 100;
-        servicioParaDescuento.DescuentoTotal = servicioParaDescuento.DescuentoUnitario * (decimal)servicioParaDescuento.Cantidad;
-        servicioParaDescuento.ValorTotal = (servicioParaDescuento.PrecioUnitario * (decimal)servicioParaDescuento.Cantidad) - servicioParaDescuento.DescuentoTotal.GetValueOrDefault();
+        servicioParaDescuento.DescuentoTotal = servicioParaDescuento.DescuentoUnitario * servicioParaDescuento.Cantidad;
+        servicioParaDescuento.ValorTotal = (servicioParaDescuento.PrecioUnitario * servicioParaDescuento.Cantidad) - servicioParaDescuento.DescuentoTotal.GetValueOrDefault();
 
         if (servicioParaDescuento.ValorTotal < 0)
         {

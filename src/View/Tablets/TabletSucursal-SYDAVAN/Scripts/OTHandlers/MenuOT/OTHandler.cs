@@ -826,9 +826,9 @@ public class OTHandler : MonoBehaviour
     {
         decimal precioReal = item.PrecioUnitario - item.DescuentoUnitario.GetValueOrDefault();
 
-        item.DescuentoTotal = item.DescuentoUnitario.GetValueOrDefault() * (decimal)item.Cantidad;
+        item.DescuentoTotal = item.DescuentoUnitario.GetValueOrDefault() * item.Cantidad;
 
-        item.ValorTotal = precioReal * (decimal)item.Cantidad;
+        item.ValorTotal = precioReal * item.Cantidad;
     }
 
     public void GuardarOT()
