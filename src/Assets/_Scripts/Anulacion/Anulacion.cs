@@ -36,7 +36,6 @@ public class Anulacion : MonoBehaviour
     {  
         if (DataManager.Instance.CajaActual!=null && DataManager.Instance.Credenciales!=null && DataManager.Instance.documentoConsultado!=null)
         {
-            int cajero = DataManager.Instance.Credenciales.id;
             NombreCajero.text = DataManager.Instance.Credenciales.nombre;
             Cliente.text = DataManager.Instance.documentoConsultado.NombreReceptor;
             NDocumento.text = DataManager.Instance.documentoConsultado.NumeroDocumento.ToString();

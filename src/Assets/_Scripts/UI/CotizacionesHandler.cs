@@ -176,11 +176,9 @@ public class CotizacionesHandler : MonoBehaviour
 
     private void PopularDatosVoucher(int pos, FilaVoucher f, Documento o)
     {
-        DateTime? fechaEmisionNullable = o.FechaEmision;
-        DateTime fechaEmisionNoNullable = (DateTime)fechaEmisionNullable;
 
         f.Numero.text = o.NumeroDocumento.ToString();
-        f.Fecha.text = fechaEmisionNoNullable.ToString("dd-MM-yyyy HH:mm");
+        f.Fecha.text = o.FechaEmision.Value.ToString("dd-MM-yyyy HH:mm");
         f.RutCliente.text = o.RutReceptor;
         f.NombreCliente.text = o.NombreReceptor;
         f.Vendedor.text = o.NombreVendedor;

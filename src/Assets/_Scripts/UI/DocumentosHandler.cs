@@ -136,12 +136,10 @@ public class DocumentosHandler : MonoBehaviour
 
     private void PopularDatosVoucher(int pos, FilaDocumento f, Documento o)
     {
-        DateTime? fechaEmisionNullable = o.FechaEmision;
-        DateTime fechaEmisionNoNullable = (DateTime)fechaEmisionNullable;
 
         f.Numero.text = o.NumeroDocumento.ToString();
         f.Tipo.text = TipoDocumentoParser.ObtenerNombreTipoDocumento(o.IdTipoDocumento);
-        f.Fecha.text = fechaEmisionNoNullable.ToString("dd-MM-yyyy HH:mm");
+        f.Fecha.text = o.FechaEmision.Value.ToString("dd-MM-yyyy HH:mm");
         f.RutCliente.text = o.RutReceptor;
         f.NombreCliente.text = o.NombreReceptor;
         f.Vendedor.text = o.NombreVendedor;

@@ -290,13 +290,10 @@ public class PosHandler : MonoBehaviour
         TOTAL = (TotalBruto - DESCUENTO_EXTRA);
         TOTAL_DESCUENTOS = DescuentosTotal + DESCUENTO_EXTRA;
 
-        decimal tempNeto = Math.Round(TOTAL / 1.19m,0);
-        decimal tempIva = Math.Round((TOTAL - tempNeto),0);
-
         if (EsAfecto)
         {
-            NETO = tempNeto;
-            IVA = tempIva;
+            NETO = Math.Round(TOTAL / 1.19m,0);
+            IVA = Math.Round((TOTAL - NETO),0);
             TOTAL = (TotalBruto - DESCUENTO_EXTRA);
         }
         else
