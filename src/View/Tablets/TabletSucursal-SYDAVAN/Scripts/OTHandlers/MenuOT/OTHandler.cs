@@ -391,11 +391,11 @@ public class OTHandler : MonoBehaviour
 
     public void PopulateCliente(int tipoCliente, string rutCliente)
     {
-        if (tipoCliente == 1003)
+        if (tipoCliente == ClienteOTHandler.TipoPersona)
         {
             ClienteOTH.consultarCliente.ConsultarPersona(rutCliente);
         }
-        else if (tipoCliente == 1004)
+        else if (tipoCliente == ClienteOTHandler.TipoEmpresa)
         {
             ClienteOTH.consultarCliente.ConsultarEmpresa(rutCliente);
         }
