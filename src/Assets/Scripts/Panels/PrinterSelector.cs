@@ -2541,7 +2541,6 @@ public class MyBitmapRenderer : ZXing.Rendering.IBarcodeRenderer<Bitmap>
         return bmp;
     }
 
-    // Agregar la implementación del método solicitado:
     public Bitmap Render(ZXing.Common.BitMatrix matrix, ZXing.BarcodeFormat format, string content)
     {
         // Invocar el método existente pasándole null como opciones
