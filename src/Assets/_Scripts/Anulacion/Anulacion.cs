@@ -12,6 +12,7 @@ public class Anulacion : MonoBehaviour
 
 
     private string motivo = "";
+    private string comentariosPrevios;
     private string warning="";
 
     public UnityEngine.Events.UnityEvent ModalAdmin;
@@ -28,6 +29,7 @@ public class Anulacion : MonoBehaviour
 
     private void OnEnable() {
         motivo="";
+        comentariosPrevios = null;
         MotivoAnulacion_field.LimpiarInput();
         
     }
@@ -74,7 +76,8 @@ public class Anulacion : MonoBehaviour
             if (motivoInput != "")
             {
                 motivo = motivoInput;
-                DataManager.Instance.documentoConsultado.Comentarios += motivo; 
+                comentariosPrevios ??= DataManager.Instance.documentoConsultado.Comentarios;
+                DataManager.Instance.documentoConsultado.Comentarios = string.IsNullOrEmpty(comentariosPrevios) ? motivo : comentariosPrevios + " " + motivo;
             }
             else
             {

@@ -177,7 +177,7 @@ public class ApiController : MonoBehaviour
             }
             error = texto.TrimStart().StartsWith("{") ? (string)JObject.Parse(texto)["mensaje"] : texto;
         }
-        catch (HttpRequestException ex)
+        catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException)
         {
             OffCargaScreen.Raise();
             error = "No fue posible conectar con el servidor: " + ex.Message;

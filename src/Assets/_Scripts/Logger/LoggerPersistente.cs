@@ -4,6 +4,7 @@ using UnityEngine;
 public class LoggerPersistente : MonoBehaviour
 {
     private string rutaArchivo;
+    private static readonly object bloqueo = new object();
     
     private void Awake()
     {
@@ -11,7 +12,6 @@ public class LoggerPersistente : MonoBehaviour
         rutaArchivo = Path.Combine(Application.persistentDataPath, "crash_log.txt");
         
         // Capturar logs de error y excepciones
-        Application.logMessageReceived += RegistrarLog;
         Application.logMessageReceivedThreaded += RegistrarLog; // Incluye logs de un subproceso
         EscribirLog("== INICIO DE SESIÓN - " + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " ==");
     }
@@ -28,7 +28,10 @@ public class LoggerPersistente : MonoBehaviour
     {
         try
         {
-            File.AppendAllText(rutaArchivo, mensaje + "\n\n");
+            lock (bloqueo)
+            {
+                File.AppendAllText(rutaArchivo, mensaje + "\n\n");
+            }
         }
         catch (System.Exception e)
         {
@@ -39,7 +42,6 @@ public class LoggerPersistente : MonoBehaviour
     private void OnDestroy()
     {
         // Desvincula los eventos para mantener la limpieza del código
-        Application.logMessageReceived -= RegistrarLog;
         Application.logMessageReceivedThreaded -= RegistrarLog;
     }
 }

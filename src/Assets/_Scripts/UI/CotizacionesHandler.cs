@@ -110,6 +110,8 @@ public class CotizacionesHandler : MonoBehaviour
         if (documentosActuales.Count == 0)
         {
             TituloText.text = $"{documentosActuales.Count} Cotizaciones encontrados.";
+            InicializarPaginacion(0);
+            ActualizarTextoPaginacion();
             return;
         }
 

@@ -88,6 +88,8 @@ public class DocumentosHandler : MonoBehaviour
         if (documentosActuales.Count == 0)
         {
             TituloText.text = $"{documentosActuales.Count} Documentos encontrados.";
+            InicializarPaginacion(0);
+            ActualizarTextoPaginacion();
             return;
         }
 
