@@ -41,12 +41,13 @@ namespace TMPro
             get => valor;
             set
             {
-                int nuevo = options.Count == 0 ? 0 : Mathf.Min(System.Math.Max(value, 0), options.Count - 1);
-                if (nuevo == valor) return;
-                valor = nuevo;
-                onValueChanged.Invoke(valor);
+                int previo = valor;
+                SetValueWithoutNotify(value);
+                if (valor != previo) onValueChanged.Invoke(valor);
             }
         }
+
+        public void SetValueWithoutNotify(int input) => valor = options.Count == 0 ? 0 : Mathf.Min(System.Math.Max(input, 0), options.Count - 1);
 
         public void RefreshShownValue() { }
         public void ClearOptions() { options.Clear(); valor = 0; }

@@ -157,6 +157,7 @@ public class CarroOTHandler : MonoBehaviour
         IVA = 0;
         TOTAL = 0;
         NETO = 0;
+        TOTALDESCUENTOS = 0;
         NetoText.text = "";
         TotalText.text = "";
         IVAText.text = "";

@@ -26,6 +26,7 @@ public class ClienteOTHandler : MonoBehaviour
         RutCliente.text = rut ?? "";
         NombreCliente.text = nombre ?? "";
         TelefonoCliente.text = contacto?.telefono_principal ?? "";
+        TelefonoSecundarioCliente.text = "";
         EmailCliente.text = contacto?.email ?? "";
         DireccionCliente.text = direccion?.direccion ?? "";
         ComunaCliente.text = direccion?.comuna ?? "";

@@ -311,7 +311,7 @@ public class OTHandler : MonoBehaviour
             AvisoOT.value = 1;
             AvisoOT.RefreshShownValue();
         }
-        EstadoOT.value = ordenConsultada.IdEstadoOT - 1;
+        EstadoOT.SetValueWithoutNotify(ordenConsultada.IdEstadoOT - 1);
         EstadoOT.RefreshShownValue();
 
         if (ordenConsultada.IdEstadoOT == 3 || ordenConsultada.IdEstadoOT == 4)
