@@ -607,6 +607,8 @@ public class PrinterSelector : MonoBehaviour
             Font fontSmall = new Font("Courier New", 8);
             Font fontVendedor = new Font("Courier New", 10, FontStyle.Bold);
             float lineHeightSmall = fontSmall.GetHeight(e.Graphics);
+            float lineHeightReg = fontReg.GetHeight(e.Graphics);
+            float lineHeightBold = fontBold.GetHeight(e.Graphics);
 
             // --- Cargar logo desde Resources ---
             Texture2D logoTexture = Resources.Load<Texture2D>("Logo");
@@ -629,19 +631,19 @@ public class PrinterSelector : MonoBehaviour
             string cajaInfo = DataManager.Instance.CajaActual.NombreCaja;
             string sucursalInfo = DataManager.Instance.sucursalActual.Nombre;
             string nombreCajero = DataManager.Instance.Credenciales.nombre;
-            e.Graphics.DrawString("CIERRE DE CAJA", fontBold, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString("Caja: " + cajaInfo, fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString("Sucursal: " + sucursalInfo, fontVendedor, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString("Cajero: " + nombreCajero, fontVendedor, Brushes.Black, startX, startY); startY += lineHeightSmall;
+            e.Graphics.DrawString("CIERRE DE CAJA", fontBold, Brushes.Black, startX, startY); startY += lineHeightBold;
+            e.Graphics.DrawString("Caja: " + cajaInfo, fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString("Sucursal: " + sucursalInfo, fontVendedor, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString("Cajero: " + nombreCajero, fontVendedor, Brushes.Black, startX, startY); startY += lineHeightReg;
             if (importesDelDia.Any())
             {
                 string fechaStr = importesDelDia.First().FechaHoraPago.ToString("dd/MM/yyyy");
-                e.Graphics.DrawString("Fecha: " + fechaStr, fontVendedor, Brushes.Black, startX, startY); startY += lineHeightSmall;
+                e.Graphics.DrawString("Fecha: " + fechaStr, fontVendedor, Brushes.Black, startX, startY); startY += lineHeightReg;
             }
 
             startY += 10;
-            e.Graphics.DrawString("PAGOS DEL DÍA", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString("HORA TOTAL COMPROBANTES", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
+            e.Graphics.DrawString("PAGOS DEL DÍA", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString("HORA TOTAL COMPROBANTES", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
             foreach (var p in importesDelDia)
             {
                 string horaStr = p.FechaHoraPago.ToString("HH:mm");
@@ -664,19 +666,19 @@ public class PrinterSelector : MonoBehaviour
             decimal transfer = importesDelDia.Sum(p => p.TransferenciaBancaria);
             decimal cheque = importesDelDia.Sum(p => p.Cheque);
             decimal cta = importesDelDia.Sum(p => p.CuentaCorriente);
-            e.Graphics.DrawString("TOTALES POR MÉTODO", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString($"Efectivo:       ${efectivo:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString($"Crédito:        ${credito:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString($"Débito:         ${debito:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString($"Transferencias: ${transfer:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString($"Cheque:         ${cheque:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString($"Cta. Corriente: ${cta:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString($"Subtotal ventas:    ${totalDia:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString($"Total Efectivo - Retiros:${totalEfectivoNeto:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
+            e.Graphics.DrawString("TOTALES POR MÉTODO", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString($"Efectivo:       ${efectivo:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString($"Crédito:        ${credito:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString($"Débito:         ${debito:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString($"Transferencias: ${transfer:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString($"Cheque:         ${cheque:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString($"Cta. Corriente: ${cta:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString($"Subtotal ventas:    ${totalDia:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString($"Total Efectivo - Retiros:${totalEfectivoNeto:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
 
             startY += 10;
-            e.Graphics.DrawString("RETIROS DEL DÍA", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString("FECHA     CAJERO      MONTO", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
+            e.Graphics.DrawString("RETIROS DEL DÍA", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString("FECHA     CAJERO      MONTO", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
             foreach (var r in retiros)
             {
                 string fechaStr = r.Fecha.ToString("dd/MM HH:mm");
@@ -687,8 +689,8 @@ public class PrinterSelector : MonoBehaviour
             }
 
             startY += 5;
-            e.Graphics.DrawString($"Total Retiros: ${totalRetiros:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightSmall;
-            e.Graphics.DrawString($"TOTAL DIARIO: ${totalNeto:N0}", fontBold, Brushes.Black, startX, startY); startY += lineHeightSmall + 5;
+            e.Graphics.DrawString($"Total Retiros: ${totalRetiros:N0}", fontReg, Brushes.Black, startX, startY); startY += lineHeightReg;
+            e.Graphics.DrawString($"TOTAL DIARIO: ${totalNeto:N0}", fontBold, Brushes.Black, startX, startY); startY += lineHeightBold + 5;
 
             string fechaEmision = DateTime.Now.ToString("dd/MM/yyyy HH:mm");
             e.Graphics.DrawString("Fecha de Emisión: " + fechaEmision, fontSmall, Brushes.Black, startX, startY);
@@ -883,7 +885,7 @@ public class PrinterSelector : MonoBehaviour
                         float imgY = e.MarginBounds.Top + 5; // Un pequeño padding superior
                         e.Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
                         e.Graphics.DrawImage(logoImage, imgX, imgY, 120, 120); // Ajustar tamaño si es necesario
-                        startY = imgY + 100 + 10; // Avanzar el Y después de la imagen
+                        startY = imgY + 120 + 10; // Avanzar el Y después de la imagen
                     }
                 }
             }
@@ -1333,7 +1335,7 @@ public void PrintRetiroDeBodega()
                         float imgY = e.MarginBounds.Top + 5; // Un pequeño padding superior
                         e.Graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
                         e.Graphics.DrawImage(logoImage, imgX, imgY, 120, 120); // Ajustar tamaño si es necesario
-                        startY = imgY + 100 + 10; // Avanzar el Y después de la imagen
+                        startY = imgY + 120 + 10; // Avanzar el Y después de la imagen
                     }
                 }
             }
@@ -1490,7 +1492,7 @@ public void GenerarHTMLOrdenTrabajoYAbrir(AltaOrdenDeTrabajoViewModel ot)
                     Chasis: {MostrarValor(ot.Chassis)} Motor: {MostrarValor(ot.Motor)}<br>
                     Aire: {MostrarValor(ot.Faire)} Aceite: {MostrarValor(ot.Faceite)} Comb.: {MostrarValor(ot.Fcomb)}<br>
                     Color: {MostrarValor(ot.Color)} Trasera: {MostrarValor(ot.Trasera)} Delantera: {MostrarValor(ot.Delantera)}<br>
-                    Próximo Servicio: {MostrarValor(ot.ProximoServicio?.ToString() + " km")}
+                    Próximo Servicio: {MostrarValor(ot.ProximoServicio.HasValue ? ot.ProximoServicio + " km" : null)}
                 </div>
 
                 <div class='seccion'>
